@@ -11,7 +11,7 @@ using Prism.Unity;
 
 using Newtonsoft.Json;
 
-using DALTEDOR.Common.DotNetEx.Exceptions;
+using daltedor.common.dotnetex.exceptions;
 
 using ThinClient.Interfaces;
 using ThinClient.Models;
@@ -100,7 +100,7 @@ namespace ThinClient
             if (!AppModel.Instance.IsTrayMode)
             {
                 // Show splash screen without blocking UI thread
-                var ss = new SplashScreen("./assets/Stamps-Splash-Red-on-White.png");
+                var ss = new SplashScreen("assets/Stamps-Splash-Red-on-White.png");
 // Show the splash screen and fade in
                 bool fadeInFadeOut = true;
                 ss.Show(fadeInFadeOut);

@@ -192,6 +192,7 @@ namespace ThinClient.Models
                 Uri uri = new Uri(Response.UpdateURL);
                 string filename = Path.GetFileName(uri.AbsolutePath);
                 string tempFilePath = Path.Combine(Path.Combine(Path.GetTempPath(), "PostDesk"), filename);
+                Directory.CreateDirectory(Path.GetDirectoryName(tempFilePath));
 
                 if (File.Exists(tempFilePath))
                 {
