@@ -31,7 +31,7 @@ namespace Prism.Unity
     {
         private class UnityContainerExtension : IContainerRegistry, IContainerProvider
         {
-            public readonly IUnityContainer Instance = new UnityContainer();
+            private readonly IUnityContainer Instance = new UnityContainer();
 
             public void RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Instance.RegisterSingleton<TFrom, TTo>();
 

@@ -177,7 +177,7 @@ namespace ServiceStandIn
                 return;
             }
 
-            Service service = args.Length == 4 ? new Service(args[0], args[1], int.Parse(args[2]), args[3]) : new Service(args[0], args[1]);
+            var service = new Service(args[0], args[1], args.Length == 4 ? int.Parse(args[2]) : 0, args.Length == 4 ? args[3] : null);
             service.Start();
             Console.WriteLine("Serving; press Enter to stop.");
             Console.ReadLine();
