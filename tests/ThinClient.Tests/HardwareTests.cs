@@ -59,6 +59,10 @@ namespace ThinClient.Tests
             Assert.Equal("p1", (string)answer["CommandId"]);
             Assert.Equal("{\"timeStamp\":\"6\",\"PrintStatus\":\"succeeded\"}", (string)answer["PrintStatus"]);
             Assert.Single(f.Posted("setprintstatus", "p1"));
+
+            // The query is decoded once: plus and percent signs reach the printer as written.
+            await f.Run("stamps-com-native-app://submit-print-job?commandId=p4&printJob=%5EXA%20%2B1%20100%25%20%5EXZ");
+            Assert.Contains("^XA +1 100% ^XZ", f.Read("printed.txt"));
         }
 
         [Fact]

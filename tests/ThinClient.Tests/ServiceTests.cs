@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using ThinClient.Models;
@@ -33,6 +34,14 @@ namespace ThinClient.Tests
 
             Assert.Equal("{}", f.Handler.HardwareInterop.JsonResult);
             Assert.Equal("shipper7", UserInfo.LoadUserInfo().UserName);
+            // Loaded afresh, before any UserInfo is made, as at startup.
+            Type freshUserInfo = new AssemblyLoadContext("fresh", true).LoadFromAssemblyPath(typeof(UserInfo).Assembly.Location).GetType(typeof(UserInfo).FullName);
+            object loaded = freshUserInfo.GetMethod("LoadUserInfo").Invoke(null, null);
+            Assert.NotNull(loaded);
+            Assert.Equal("shipper7", freshUserInfo.GetProperty("UserName").GetValue(loaded));
+            // A plain file name saves in the current folder.
+            Assert.True(Utilities.SaveToJsonFile(UserInfo.LoadUserInfo(), "UserInfo.json"));
+            Assert.Equal("shipper7", Utilities.LoadFromJsonFile<UserInfo>("UserInfo.json").UserName);
             Assert.Contains(f.Service.Received, r => r.Key == "/autoupdate" && (string)JObject.Parse(r.Value)["UserID"] == "shipper7");
         }
 

@@ -236,6 +236,7 @@ namespace ThinClient
         private Window CreateMainWindow()
         {
             _mainWindow = Container.Resolve<MainWindow>();
+            _mainWindow.Closed += (s, e) => _mainWindow = null;
             return _mainWindow;
         }
 
@@ -318,8 +319,11 @@ namespace ThinClient
             // Switch mode flag to false since we're showing the window
             AppModel.Instance.IsTrayMode = false;
 
-            // Show the main window
-            CreateShell();
+            // Show the main window, creating it only if there is none yet
+            if (_mainWindow == null)
+            {
+                CreateShell();
+            }
 
             // Restore and activate main window
             _mainWindow.Show();

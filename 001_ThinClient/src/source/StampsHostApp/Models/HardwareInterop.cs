@@ -248,7 +248,7 @@ namespace ThinClient.Models
       string commandId = query["commandId"] ?? string.Empty;
       string timeStamp = query["timeStamp"] ?? "0";
       var encodedPrintJob = query["printJob"] ?? string.Empty;
-      string decodedPrintJob = HttpUtility.UrlDecode(encodedPrintJob);
+      string decodedPrintJob = encodedPrintJob;
       string printJobRequest = "{}";
       PrintJobResponse jobInfo = null;
 

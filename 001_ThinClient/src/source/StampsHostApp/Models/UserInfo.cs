@@ -6,7 +6,7 @@ namespace ThinClient.Models
 {
   public class UserInfo
   {
-    private static string _userInfoFilePath = string.Empty;
+    private static string _userInfoFilePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Rensarex"), "UserInfo.json");
     public string UserName { get; set; } = string.Empty;
     public string FirstName { get; set; } = string.Empty;
     public string LastName { get; set; } = string.Empty;

@@ -11,6 +11,7 @@ namespace ThinClient.Models
     public static Logger Instance { get { return lazy.Value; } }
     public static readonly string StartupLogFolder = Path.Combine(Path.GetTempPath(), "Rensarex");
     public static readonly string StartupLogPath = Path.Combine(StartupLogFolder, "StampsStartup.log");
+    private readonly object _startupLogLock = new object();
 
     private class NativeMethods
     {
@@ -62,9 +63,12 @@ namespace ThinClient.Models
       // If the Hardware DLLs are not yet configured, logge the message to a temporary file.
       if (!WindowsHardwareAPI.IsConfigured)
       {
-        using (var writer = new StreamWriter(StartupLogPath, true))
+        lock (_startupLogLock)
         {
-          writer.WriteLine($"{DateTime.Now}: {msg}");
+          using (var writer = new StreamWriter(StartupLogPath, true))
+          {
+            writer.WriteLine($"{DateTime.Now}: {msg}");
+          }
         }
 
         return;

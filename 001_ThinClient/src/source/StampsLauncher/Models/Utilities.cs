@@ -14,7 +14,7 @@ namespace ThinClient.Models
       try
       {
         // Ensure the directory exists
-        if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+        if (!string.IsNullOrEmpty(Path.GetDirectoryName(filePath)) && !Directory.Exists(Path.GetDirectoryName(filePath)))
         {
           Directory.CreateDirectory(Path.GetDirectoryName(filePath));
         }
