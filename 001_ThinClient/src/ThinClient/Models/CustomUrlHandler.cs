@@ -107,9 +107,9 @@ namespace ThinClient.Models
                 }
                 
                 // Specify parameters to pass on to the C++ DLL during the callback.
-                string gForceOz = string.Empty;
+                string postBody = string.Empty;
                 Logger.Instance.LogDebug("Calling HandleCustomUrlRequest().");
-                await _hardwareInterop.HandleCustomUriRequest(url, gForceOz);
+                await _hardwareInterop.HandleCustomUriRequest(url, postBody);
 
                 string result = _hardwareInterop.JsonResult;
                 Logger.Instance.LogDebug("URL processing result: " + result);

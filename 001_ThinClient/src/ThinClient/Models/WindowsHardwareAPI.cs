@@ -121,11 +121,11 @@ namespace ThinClient.Models
 
         public string GetPrinterInfo()
         {
-            var printerInfo = (NativeMethods.GetPrinterInfo)Marshal.GetDelegateForFunctionPointer(
+            var getPrinterInfo = (NativeMethods.GetPrinterInfo)Marshal.GetDelegateForFunctionPointer(
                 GetNativeMethodAddress(nameof(NativeMethods.GetPrinterInfo)),
                 typeof(NativeMethods.GetPrinterInfo));
 
-            var pointer = printerInfo();
+            var pointer = getPrinterInfo();
             var printerInfoString = Marshal.PtrToStringAnsi(pointer);
             Marshal.FreeCoTaskMem(pointer);
             return printerInfoString;
@@ -142,11 +142,11 @@ namespace ThinClient.Models
 
         public void SubmitPrintJob(string printJob)
         {
-            var printer = (NativeMethods.SubmitPrintJob)Marshal.GetDelegateForFunctionPointer(
+            var submitPrintJob = (NativeMethods.SubmitPrintJob)Marshal.GetDelegateForFunctionPointer(
                 GetNativeMethodAddress(nameof(NativeMethods.SubmitPrintJob)),
                 typeof(NativeMethods.SubmitPrintJob));
 
-            printer(printJob);
+            submitPrintJob(printJob);
         }
 
         public int GetWeight()
