@@ -101,9 +101,8 @@ namespace ThinClient
             {
                 // Show splash screen without blocking UI thread
                 var ss = new SplashScreen("assets/Stamps-Splash-Red-on-White.png");
-// Show the splash screen and fade in
-                bool fadeInFadeOut = true;
-                ss.Show(fadeInFadeOut);
+                // Show the splash screen and fade in
+                ss.Show(autoClose: true);
             }
 
             InitializeComponent();

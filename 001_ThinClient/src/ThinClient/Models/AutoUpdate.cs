@@ -58,7 +58,7 @@ namespace ThinClient.Models
 
             private void GetAppInfo()
             {
-                ProductID = "7";
+                ProductID = StringResources.ClientUpdateKeys.ProductID;
                 OemID = "172-DALTEDOR-CD002";
                 Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 BuildNumber = appVersion.MinorRevision.ToString();
@@ -91,7 +91,6 @@ namespace ThinClient.Models
                 CpuBits = systemInfo.CpuBits;
                 DotNetVersion = systemInfo.DotNetVersion;
                 TLS = systemInfo.TLS;
-                UserID = userID;
             }
         }
 

@@ -247,16 +247,15 @@ namespace ThinClient.Models
       NameValueCollection query = HttpUtility.ParseQueryString(uri.Query);
       string commandId = query["commandId"] ?? string.Empty;
       string timeStamp = query["timeStamp"] ?? "0";
-      var encodedPrintJob = query["printJob"] ?? string.Empty;
-      string decodedPrintJob = encodedPrintJob;
+      var printJob = query["printJob"] ?? string.Empty;
       string printJobRequest = "{}";
       PrintJobResponse jobInfo = null;
 
       if (!string.IsNullOrEmpty(commandId))
       {
-        if (!string.IsNullOrEmpty(decodedPrintJob))
+        if (!string.IsNullOrEmpty(printJob))
         {
-          jobInfo = SubmitPrintJob(decodedPrintJob);
+          jobInfo = SubmitPrintJob(printJob);
         }
         else
         {
